@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using Microsoft.Extensions.Logging;
 using Brarotec.ProxyEntry.Infrastructure.Contracts;
 using Brarotec.TunnelServer.Infrastructure.Contracts;
+using BootstrapResponse = Brarotec.ProxyEntry.Infrastructure.Contracts.BootstrapResponse;
 
 namespace Brarotec.ProxyEntry.Client;
 

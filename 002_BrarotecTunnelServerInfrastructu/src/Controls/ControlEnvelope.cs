@@ -14,6 +14,9 @@ public sealed class ControlEnvelope
     /// </summary>
     public const int CurrentVersion = 1;
 
+    /// <summary>Version the remote-configuration profiles accept; the same as <see cref="CurrentVersion"/>.</summary>
+    public const int SupportedVersion = CurrentVersion;
+
     /// <summary>Control-envelope vocabulary version.</summary>
     public int V { get; init; } = CurrentVersion;
 
@@ -63,4 +66,31 @@ public sealed class ControlEnvelope
     /// downstream commands. Vocabulary: <see cref="ControlVocabulary.Results"/>.
     /// </summary>
     public string? Result { get; init; }
+
+    /// <summary>Client instance the command is addressed to; the remote-configuration profiles require it.</summary>
+    public Guid? ExpectedClientInstanceId { get; init; }
+
+    /// <summary>Remote-configuration payload on <c>configure</c> envelopes.</summary>
+    public RemoteConfigurationPayload? Configuration { get; init; }
+
+    /// <summary>Remote-configuration receipt on <c>configuration-report</c> envelopes.</summary>
+    public RemoteConfigurationReceipt? ConfigurationReceipt { get; init; }
+
+    /// <summary>Configuration read request on <c>configuration-read</c> envelopes.</summary>
+    public RemoteConfigurationRead? ConfigurationRead { get; init; }
+
+    /// <summary>Configuration read result on <c>configuration-read-report</c> envelopes.</summary>
+    public RemoteConfigurationReadResult? ConfigurationReadResult { get; init; }
+
+    /// <summary>Protocol-replacement read carrier.</summary>
+    public ProtocolReplacementReadV2? ProtocolReplacementReadV2 { get; init; }
+
+    /// <summary>Protocol-replacement read-report carrier.</summary>
+    public ProtocolReplacementReadResultV2? ProtocolReplacementReadResultV2 { get; init; }
+
+    /// <summary>Protocol-replacement command carrier.</summary>
+    public ProtocolReplacementCommandV2? ProtocolReplacementCommandV2 { get; init; }
+
+    /// <summary>Protocol-replacement stored-fact carrier.</summary>
+    public ProtocolReplacementStoredV2? ProtocolReplacementStoredV2 { get; init; }
 }

@@ -4,7 +4,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using PublicContracts;
+using Brarotec.TunnelServer.Infrastructure.Contracts;
 
 /// <summary>Validates the strict per-command protocol-replacement control carrier.</summary>
 public static class ProtocolReplacementControlVocabularyV2

@@ -1,4 +1,4 @@
-using Brarotec.TunnelServer.PublicContracts;
+using Brarotec.TunnelServer.Infrastructure.Contracts;
 
 namespace Brarotec.TunnelServer.Infrastructure.Contracts.Events;
 /// <summary>
