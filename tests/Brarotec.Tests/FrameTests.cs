@@ -73,4 +73,117 @@ public class FrameTests
 
         await Assert.ThrowsAsync<ProtocolException>(() => stream.ReadTunnelFrameAsync());
     }
+
+    [Fact]
+    public void BuildersGiveTheirTypeStreamIdAndPayload()
+    {
+        var session = Guid.NewGuid();
+        var stream = Guid.NewGuid();
+        T Json<T>(TunnelFrame f) => JsonSerializer.Deserialize<T>(f.Payload, JsonOptions.Default)!;
+
+        var error = TunnelFrameFactory.CreateErrorFrame(session, stream, StreamErrorCode.Timeout, "slow");
+        Assert.Equal((TunnelFrameType.ErrorStream, stream), (error.Type, error.StreamId));
+        Assert.Equal(StreamErrorCode.Timeout, Json<StreamErrorPayload>(error).ErrorCode);
+        Assert.Equal("slow", Json<StreamErrorPayload>(error).ErrorMessage);
+
+        var cancel = TunnelFrameFactory.CreateCancelFrame(session, stream, "bye");
+        Assert.Equal((TunnelFrameType.CancelStream, stream), (cancel.Type, cancel.StreamId));
+        Assert.Equal("{\"Reason\":\"bye\"}", Encoding.UTF8.GetString(cancel.Payload));
+        Assert.Empty(TunnelFrameFactory.CreateCancelFrame(session, stream).Payload);
+
+        var window = TunnelFrameFactory.CreateWindowUpdateFrame(session, stream, 4096);
+        Assert.Equal((TunnelFrameType.WindowUpdate, stream), (window.Type, window.StreamId));
+        Assert.Equal(4096, Json<WindowUpdatePayload>(window).WindowSizeIncrement);
+
+        var settings = TunnelFrameFactory.CreateSettingsFrame(session, new ProtocolSettings { InitialWindowSize = 1234 });
+        Assert.Equal((TunnelFrameType.Settings, Guid.Empty), (settings.Type, settings.StreamId));
+        Assert.Equal(1234, Json<ProtocolSettings>(settings).InitialWindowSize);
+
+        var goAway = TunnelFrameFactory.CreateGoAwayFrame(session, stream, StreamErrorCode.SessionExpired, "debug");
+        Assert.Equal((TunnelFrameType.GoAway, Guid.Empty), (goAway.Type, goAway.StreamId));
+        Assert.Equal(stream, Json<GoAwayPayload>(goAway).LastStreamId);
+        Assert.Equal(StreamErrorCode.SessionExpired, Json<GoAwayPayload>(goAway).ErrorCode);
+
+        var heartbeat = TunnelFrameFactory.CreateHeartbeatFrame(session);
+        Assert.Equal(TunnelFrameType.Heartbeat, heartbeat.Type);
+        Assert.NotEqual(Guid.Empty, heartbeat.StreamId);
+        Assert.Empty(heartbeat.Payload);
+
+        var reconnect = TunnelFrameFactory.CreateReconnectRequestFrame(session, "drain");
+        Assert.Equal((TunnelFrameType.ReconnectRequest, Guid.Empty), (reconnect.Type, reconnect.StreamId));
+        Assert.Equal("{\"Reason\":\"drain\"}", Encoding.UTF8.GetString(reconnect.Payload));
+
+        var control = TunnelFrameFactory.CreateTunnelControlFrame(session, new ControlEnvelope { Op = "stop", DesiredState = "stopped" });
+        Assert.Equal((TunnelFrameType.TunnelControl, Guid.Empty), (control.Type, control.StreamId));
+        Assert.True(TunnelFrameFactory.TryReadControlEnvelope(control, out var envelope));
+        Assert.Equal(("stop", "stopped"), (envelope!.Op, envelope.DesiredState));
+
+        foreach (var frame in new[] { error, cancel, window, settings, goAway, heartbeat, reconnect, control })
+        {
+            Assert.Equal(session, frame.SessionId);
+            Assert.Equal(2, frame.ProtocolVersion);
+            FrameValidator.ValidateFrame(frame);
+        }
+    }
+
+    [Fact]
+    public void TryReadControlEnvelopeRefusesOtherTypesEmptyPayloadBadJsonAndNull()
+    {
+        TunnelFrame Frame(TunnelFrameType type, string payload) => new()
+        {
+            Type = type, SessionId = Guid.NewGuid(), StreamId = Guid.Empty, Payload = Encoding.UTF8.GetBytes(payload)
+        };
+
+        Assert.False(TunnelFrameFactory.TryReadControlEnvelope(Frame(TunnelFrameType.Settings, "{\"Op\":\"stop\"}"), out _));
+        Assert.False(TunnelFrameFactory.TryReadControlEnvelope(Frame(TunnelFrameType.TunnelControl, ""), out _));
+        Assert.False(TunnelFrameFactory.TryReadControlEnvelope(Frame(TunnelFrameType.TunnelControl, "{not json"), out var bad));
+        Assert.Null(bad);
+        Assert.False(TunnelFrameFactory.TryReadControlEnvelope(Frame(TunnelFrameType.TunnelControl, "null"), out _));
+    }
+
+    [Fact]
+    public void BlankReconnectReasonThrows()
+    {
+        Assert.ThrowsAny<ArgumentException>(() => TunnelFrameFactory.CreateReconnectRequestFrame(Guid.NewGuid(), "  "));
+    }
+
+    [Theory]
+    [InlineData(0, TunnelFrameType.DataRequestStream, 0, 0, "Unsupported protocol version")]
+    [InlineData(3, TunnelFrameType.DataRequestStream, 0, 0, "Unsupported protocol version")]
+    [InlineData(2, TunnelFrameType.DataRequestStream, -1, 0, "Negative payload length")]
+    [InlineData(2, TunnelFrameType.DataRequestStream, 16_777_217, 0, "Payload too large")]
+    [InlineData(2, TunnelFrameType.DataRequestStream, 5, 4, "Payload length mismatch")]
+    [InlineData(2, (TunnelFrameType)0x12, 0, 0, "Invalid frame type")]
+    [InlineData(2, TunnelFrameType.Handshake, 0, 0, "Handshake frame must have payload")]
+    [InlineData(2, TunnelFrameType.Heartbeat, 1, 1, "Heartbeat frame should not have payload")]
+    [InlineData(2, TunnelFrameType.ErrorStream, 0, 0, "ErrorStream frame must have payload")]
+    [InlineData(2, TunnelFrameType.WindowUpdate, 0, 0, "WindowUpdate frame must have payload")]
+    [InlineData(2, TunnelFrameType.Settings, 0, 0, "Settings frame must have payload")]
+    [InlineData(2, TunnelFrameType.GoAway, 0, 0, "GoAway frame must have payload")]
+    [InlineData(2, TunnelFrameType.ReconnectRequest, 0, 0, "ReconnectRequest frame must have payload")]
+    [InlineData(2, TunnelFrameType.TunnelControl, 0, 0, "TunnelControl frame must have payload")]
+    public void ValidateFrameRefuses(byte version, TunnelFrameType type, int declared, int actual, string message)
+    {
+        var frame = new TunnelFrame
+        {
+            ProtocolVersion = version, Type = type, SessionId = Guid.NewGuid(), StreamId = Guid.NewGuid(),
+            PayloadLength = declared, Payload = new byte[actual]
+        };
+
+        var ex = Assert.Throws<ProtocolException>(() => FrameValidator.ValidateFrame(frame));
+        Assert.Contains(message, ex.Message);
+    }
+
+    [Theory]
+    [InlineData(1, TunnelFrameType.DataRequestStream, 0)]
+    [InlineData(2, TunnelFrameType.Heartbeat, 0)]
+    [InlineData(2, TunnelFrameType.Handshake, 16_777_216)]
+    public void ValidateFrameAccepts(byte version, TunnelFrameType type, int length)
+    {
+        FrameValidator.ValidateFrame(new TunnelFrame
+        {
+            ProtocolVersion = version, Type = type, SessionId = Guid.NewGuid(), StreamId = Guid.NewGuid(),
+            PayloadLength = length, Payload = new byte[length]
+        });
+    }
 }
