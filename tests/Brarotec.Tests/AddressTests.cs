@@ -56,8 +56,7 @@ public class AddressTests
     {
         var aliases = new[] { Alias(TunnelAliasType.UuidSubdomain, "u1"), Alias(TunnelAliasType.CustomDomain, "own.example") };
 
-        Assert.Equal(expected, PublicAddressResolver.SelectAdditional(aliases, new Uri(baseUri), null)[0]);
-        Assert.Equal("https://own.example", PublicAddressResolver.SelectAdditional(aliases, new Uri(baseUri), null)[1]);
+        Assert.Equal([expected, "https://own.example"], PublicAddressResolver.SelectAdditional(aliases, new Uri(baseUri), null));
     }
 
     [Fact]

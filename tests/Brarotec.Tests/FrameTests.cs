@@ -83,8 +83,8 @@ public class FrameTests
 
         var error = TunnelFrameFactory.CreateErrorFrame(session, stream, StreamErrorCode.Timeout, "slow");
         Assert.Equal((TunnelFrameType.ErrorStream, stream), (error.Type, error.StreamId));
-        Assert.Equal(StreamErrorCode.Timeout, Json<StreamErrorPayload>(error).ErrorCode);
-        Assert.Equal("slow", Json<StreamErrorPayload>(error).ErrorMessage);
+        var errorPayload = Json<StreamErrorPayload>(error);
+        Assert.Equal((StreamErrorCode.Timeout, "slow"), (errorPayload.ErrorCode, errorPayload.ErrorMessage));
 
         var cancel = TunnelFrameFactory.CreateCancelFrame(session, stream, "bye");
         Assert.Equal((TunnelFrameType.CancelStream, stream), (cancel.Type, cancel.StreamId));
@@ -101,8 +101,8 @@ public class FrameTests
 
         var goAway = TunnelFrameFactory.CreateGoAwayFrame(session, stream, StreamErrorCode.SessionExpired, "debug");
         Assert.Equal((TunnelFrameType.GoAway, Guid.Empty), (goAway.Type, goAway.StreamId));
-        Assert.Equal(stream, Json<GoAwayPayload>(goAway).LastStreamId);
-        Assert.Equal(StreamErrorCode.SessionExpired, Json<GoAwayPayload>(goAway).ErrorCode);
+        var goAwayPayload = Json<GoAwayPayload>(goAway);
+        Assert.Equal((stream, StreamErrorCode.SessionExpired), (goAwayPayload.LastStreamId, goAwayPayload.ErrorCode));
 
         var heartbeat = TunnelFrameFactory.CreateHeartbeatFrame(session);
         Assert.Equal(TunnelFrameType.Heartbeat, heartbeat.Type);
