@@ -94,13 +94,11 @@ public sealed class LicenseEndpointInfo
         {
             // A server-supplied primary is returned as-is, even if its IsPrimary flag is false.
             if (PrimaryAddress is not null) return PrimaryAddress;
-            // A null or empty legacy host becomes "unknown", because FromHost throws on empty or
-            // whitespace input.
+            // A null, empty or whitespace legacy host becomes "unknown", because FromHost throws on
+            // empty or whitespace input.
             string host = _endpointBackingField ?? string.Empty;
-            // A whitespace-only legacy host is not replaced by "unknown", so FromHost throws on
-            // it.
             return LicensePublicAddress.FromHost(
-                host: host.Length == 0 ? "unknown" : host,
+                host: string.IsNullOrWhiteSpace(host) ? "unknown" : host,
                 type: "Legacy",
                 isPrimary: true,
                 allocationId: null,

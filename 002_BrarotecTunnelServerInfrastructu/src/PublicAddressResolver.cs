@@ -331,8 +331,7 @@ public static partial class PublicAddressResolver
         string portSuffix,
         string? preferredStripped = null)
     {
-        // Rows with blank values are not filtered out; a chosen blank value ends in null below.
-        List<TunnelAlias> rows = aliases.Where(a => a.Type == type).ToList();
+        List<TunnelAlias> rows = aliases.Where(a => a.Type == type && !string.IsNullOrWhiteSpace(a.Value)).ToList();
         if (rows.Count == 0) return null;
         // The preferred value must already be stripped; it is matched against stripped row values,
         // ignoring case.
@@ -352,8 +351,6 @@ public static partial class PublicAddressResolver
         // Strip any trailing -e<int> defensively in case the alias was minted by an older
         // path that included the proxy-entry suffix in the public alias value.
         string stripped = StripProxyEntrySuffix(raw);
-        // If the chosen row is blank, null is returned even when other rows of the same type hold
-        // values.
         if (string.IsNullOrEmpty(stripped)) return null;
         // HumanSubdomain rows can carry multiple dot-separated labels (e.g.
         // "second-test.server-test1"), so `{label}.{baseDomain}` produces

@@ -7,5 +7,5 @@ public enum SessionProtocol
 {
     Http = 1,
     Tcp = 2,
-    Udp = 3,
+    Udp = 4,
 }

@@ -43,6 +43,8 @@ public class AddressTests
             PublicAddressResolver.SelectPrimary([Alias(TunnelAliasType.HumanSubdomain, "MyApp-E12")], "tunnel.example")?.ToLowerInvariant());
         Assert.Equal("https://site.tunnel.example", PublicAddressResolver.SelectPrimary(
             [Alias(TunnelAliasType.HumanSubdomain, "web-e1"), Alias(TunnelAliasType.HumanSubdomain, "site")], Base));
+        Assert.Equal("https://app.tunnel.example", PublicAddressResolver.SelectPrimary(
+            [Alias(TunnelAliasType.HumanSubdomain, ""), Alias(TunnelAliasType.HumanSubdomain, "app"), Alias(TunnelAliasType.UuidSubdomain, "u1")], Base));
         const string guid = "3f2504e0-4f89-11d3-9a0c-e12345678901";
         Assert.Equal($"https://{guid}.tunnel.example", PublicAddressResolver.SelectPrimary([Alias(TunnelAliasType.UuidSubdomain, guid)], Base));
     }
@@ -138,6 +140,7 @@ public class AddressTests
         var legacy = Info("old.example").EffectivePrimaryAddress;
         Assert.Equal(("https://old.example", "old.example", "Legacy", true), (legacy.Url, legacy.Host, legacy.Type, legacy.IsPrimary));
         Assert.Equal("unknown", Info(null).EffectivePrimaryAddress.Host);
+        Assert.Equal("unknown", Info("  ").EffectivePrimaryAddress.Host);
         Assert.Equal("old.example", Assert.Single(Info("old.example").EffectiveAddresses).Host);
 
         var primary = LicensePublicAddress.FromHost("u1.tunnel.example");

@@ -98,6 +98,7 @@ public class ControlEnvelopeTests
     [InlineData("applied", "rev\n1", null, false)]
     [InlineData("rejected", null, "revision_conflict", true)]
     [InlineData("rejected", null, "reconnect_failed", false)]
+    [InlineData("rejected", null, "expired", false)]
     [InlineData("failed", "rev-1", "reconnect_failed", true)]
     [InlineData("failed", null, "reconnect_failed", false)]
     [InlineData("unknown", null, "outcome_unknown", true)]

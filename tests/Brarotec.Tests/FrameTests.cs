@@ -106,7 +106,7 @@ public class FrameTests
 
         var heartbeat = TunnelFrameFactory.CreateHeartbeatFrame(session);
         Assert.Equal(TunnelFrameType.Heartbeat, heartbeat.Type);
-        Assert.NotEqual(Guid.Empty, heartbeat.StreamId);
+        Assert.Equal(Guid.Empty, heartbeat.StreamId);
         Assert.Empty(heartbeat.Payload);
 
         var reconnect = TunnelFrameFactory.CreateReconnectRequestFrame(session, "drain");

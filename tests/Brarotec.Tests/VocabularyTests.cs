@@ -18,6 +18,7 @@ public class VocabularyTests
     [InlineData("-2", null)]
     [InlineData("+1", null)]
     [InlineData("ftp", null)]
+    [InlineData("Http, Tcp", null)]
     public void TryCanonicalizeNamesOnlyDeclaredProtocols(string? value, string? canonical)
     {
         Assert.Equal(canonical is not null, SessionProtocolVocabulary.TryCanonicalize(value, out var result));
@@ -87,7 +88,7 @@ public class VocabularyTests
         MaskedLicenseKey key = "LIC-0000-ABCDEF";
 
         Assert.Equal("****ABCDEF", key.ToString());
-        Assert.Equal("ABCDEF", new MaskedLicenseKey("ABCDEF").ToString());
+        Assert.Equal("****ABCDEF", new MaskedLicenseKey("ABCDEF").ToString());
         Assert.True(key == new MaskedLicenseKey("LIC-0000-ABCDEF"));
         Assert.Equal(key.GetHashCode(), new MaskedLicenseKey("LIC-0000-ABCDEF").GetHashCode());
         Assert.True(key != new MaskedLicenseKey("LIC-1111-ABCDEF"));

@@ -33,7 +33,7 @@ public static class RemoteConfigurationVocabulary
     private static readonly HashSet<string> RejectedReasons = new(StringComparer.Ordinal)
     {
         InvalidConfiguration, RevisionConflict, CommandConflict, UnsupportedProtocol,
-        UnsupportedAgent, Expired, StorageUnavailable,
+        UnsupportedAgent, StorageUnavailable,
     };
 
     public static bool IsValid(ControlEnvelope envelope, bool negotiatedRemoteConfiguration, out string reason)

@@ -111,14 +111,12 @@ public static class TunnelFrameFactory
 
     public static TunnelFrame CreateHeartbeatFrame(Guid sessionId)
     {
-        // Each heartbeat gets a fresh random stream id rather than Guid.Empty, unlike the other
-        // connection-level frames built here.
         return new TunnelFrame
         {
             ProtocolVersion = 2,
             Type = TunnelFrameType.Heartbeat,
             SessionId = sessionId,
-            StreamId = Guid.NewGuid(),
+            StreamId = Guid.Empty,
             Payload = [],
             PayloadLength = 0
         };

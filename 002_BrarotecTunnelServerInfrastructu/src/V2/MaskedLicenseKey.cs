@@ -24,7 +24,6 @@ namespace Brarotec.TunnelServer.Infrastructure.Contracts.V2
             if (string.IsNullOrWhiteSpace(fullKey))
                 throw new ArgumentException("License key cannot be null or empty", nameof(fullKey));
             
-            // A key of exactly 6 characters is accepted, and MaskKey then returns it unmasked.
             if (fullKey.Length < TailLength)
                 throw new ArgumentException($"License key must be at least {TailLength} characters long", nameof(fullKey));
 
@@ -39,9 +38,7 @@ namespace Brarotec.TunnelServer.Infrastructure.Contracts.V2
         /// </summary>
         private static string MaskKey(string key)
         {
-            // Only reached with exactly 6 characters here, since the constructor rejects shorter
-            // keys.
-            if (key.Length <= TailLength)
+            if (key.Length < TailLength)
                 return key;
 
             // Take last 6 characters
