@@ -104,7 +104,7 @@ public sealed record TunnelAlias
         {
             TunnelAliasType.UuidSubdomain => $"{Value}.relay.example",
             TunnelAliasType.HumanSubdomain => $"{Value}.relay.example",
-            TunnelAliasType.CustomDomain => Value,
+            TunnelAliasType.CustomDomain or TunnelAliasType.CustomDomainApex or TunnelAliasType.CustomDomainSubdomain => Value,
             TunnelAliasType.TcpPort => $"tcp://:{Value}",
             _ => $"{Type}:{Value}"
         };

@@ -50,7 +50,7 @@ public sealed class BootstrapClient : IBootstrapClient
                 sessionId);
 
             // The bootstrap endpoint is a plain HTTP GET; no WebSocket upgrade is needed here.
-            var response = await _httpClient.GetAsync(bootstrapUrl, cancellationToken);
+            using var response = await _httpClient.GetAsync(bootstrapUrl, cancellationToken);
 
             _logger.LogDebug(
                 "Bootstrap response status: {StatusCode}",

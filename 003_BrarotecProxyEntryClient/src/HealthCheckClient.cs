@@ -117,8 +117,8 @@ public sealed class HealthCheckClient : IDisposable
         try
         {
             // Use HEAD to minimize overhead - we only need status code and headers
-            var request = new HttpRequestMessage(HttpMethod.Head, healthUrl);
-            var response = await _httpClient.SendAsync(request, cancellationToken);
+            using var request = new HttpRequestMessage(HttpMethod.Head, healthUrl);
+            using var response = await _httpClient.SendAsync(request, cancellationToken);
 
             // Both 200 and 204 count as healthy; any other 2xx falls through to Unhealthy.
             if (response.StatusCode == System.Net.HttpStatusCode.NoContent ||
@@ -164,7 +164,7 @@ public sealed class HealthCheckClient : IDisposable
             _logger?.LogWarning("Health check timeout for {HealthUrl}", healthUrl);
             return HealthCheckResult.Unhealthy($"Timeout: {ex.Message}");
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             _logger?.LogError(ex, "Health check unexpected error for {HealthUrl}", healthUrl);
             return HealthCheckResult.Unhealthy($"Error: {ex.Message}");

@@ -185,7 +185,7 @@ public class AddressTests
         Assert.Equal("app.relay.example", TunnelAlias.FromSubdomain("app", false).ToDisplayString());
         Assert.Equal("own.example", TunnelAlias.FromCustomDomain("own.example").ToDisplayString());
         Assert.Equal("tcp://:40001", TunnelAlias.FromTcpPort(40001).ToDisplayString());
-        Assert.Equal("CustomDomainApex:own.example", Alias(TunnelAliasType.CustomDomainApex, "own.example").ToDisplayString());
+        Assert.Equal("own.example", Alias(TunnelAliasType.CustomDomainApex, "own.example").ToDisplayString());
     }
 
     [Fact]
