@@ -22,7 +22,7 @@ public sealed class HandshakePayload
 
     /// <summary>
     /// Identifies the client-facing protocol v2 session behavior.
-    /// (As of Plan-22 Phase 5, v2 is the only supported protocol.)
+    /// (v2 is the only supported protocol.)
     /// </summary>
     public required SessionProtocol Protocol { get; init; }
 
@@ -86,43 +86,43 @@ public sealed class HandshakePayload
     public string[]? SupportedCapabilities { get; init; }
 
     /// <summary>
-    /// ADR-032 Phase 4 / D26: ephemeral per-process GUID identifying this client
+    /// Ephemeral per-process GUID identifying this client
     /// instance's control plane (also the WS sender token). NEVER persisted on disk.
     /// Distinct from <see cref="MachineId"/>, which is the durable per-machine identity.
     /// </summary>
     public Guid? ClientInstanceId { get; init; }
 
     /// <summary>
-    /// ADR-032 Phase 4 / D26: durable per-machine identity (Layer 2 per ADR-029).
+    /// Durable per-machine identity (Layer 2 per ADR-029).
     /// Survives process restart for the same machine.
     /// </summary>
     public Guid? MachineId { get; init; }
 
     /// <summary>
-    /// ADR-032 Phase 4 / D26: human-readable host name for the admin web
+    /// Human-readable host name for the admin web
     /// Active Devices surface. Never the primary identifier
     /// (Environment.MachineName is locale/network-influenced).
     /// </summary>
     public string? MachineName { get; init; }
 
     /// <summary>
-    /// ADR-032 D30: tunnel IDs this client hydrated locally but which are NOT bound
+    /// Tunnel IDs this client hydrated locally but which are NOT bound
     /// to its CURRENT license/hardware, so the server can reconcile orphans across
     /// re-auth/license switches.
     /// </summary>
     public Guid[]? KnownTunnelIds { get; init; }
 
     /// <summary>
-    /// ADR-032 Plan-66 Step 15 / D36: lowercase-hex SHA-256 fingerprint of
+    /// Lowercase-hex SHA-256 fingerprint of
     /// the consumer's <c>id_ed25519.pub</c>. Omitted when the consumer
     /// did not opt in to SSH signing (i.e. <c>--no-ssh</c>).
     /// </summary>
     public string? PrivateSshKeyHash { get; init; }
 
     /// <summary>
-    /// ADR-032 Plan-66 Step 16 / D38: public anchor JSON containing the
+    /// Public anchor JSON containing the
     /// consumer-minted <c>{operatorMachineId, nonce, timestamp}</c> subset
-    /// of a bind permit. Omitted for legacy clients that predate step 16.
+    /// of a bind permit. Omitted for legacy clients.
     /// </summary>
     public string? PrivateAccessBindPermit { get; init; }
 }

@@ -6,7 +6,7 @@ namespace Brarotec.TunnelServer.Infrastructure.Contracts;
 /// Represents information about a single Tunnel Endpoint associated with a user's License ID.
 /// Used in the GET /v1/licenses/current API response.
 ///
-/// Wire shape per ADR-032 Phase 4 / D27: each endpoint exposes a typed
+/// Wire shape: each endpoint exposes a typed
 /// <see cref="Addresses"/> array (one entry per subdomain / alias the license
 /// owns for this Tunnel) plus a <see cref="PrimaryAddress"/>.
 ///
@@ -59,8 +59,8 @@ public sealed class LicenseEndpointInfo
     public DateTimeOffset? CreatedAt { get; init; }
 
     /// <summary>
-    /// Legacy host-only string (e.g. "abcd.tunnel.example"). DEPRECATED per ADR-032
-    /// Marker 3 / D2. New consumers should use <see cref="PrimaryAddress"/>.
+    /// Legacy host-only string (e.g. "abcd.tunnel.example"). DEPRECATED.
+    /// New consumers should use <see cref="PrimaryAddress"/>.
     /// Returns <see cref="PrimaryAddress"/>.<c>Host</c> when populated, else the raw
     /// value of the deserialized legacy field.
     /// </summary>

@@ -7,7 +7,7 @@ using BootstrapResponse = Brarotec.ProxyEntry.Infrastructure.Contracts.Bootstrap
 namespace Brarotec.ProxyEntry.Client;
 
 /// <summary>
-/// Client for bootstrap endpoint (Sprint P3.7).
+/// Client for bootstrap endpoint.
 /// Calls GET /bootstrap/uplink and retrieves ProxyEntry endpoint + session token.
 /// </summary>
 public sealed class BootstrapClient : IBootstrapClient

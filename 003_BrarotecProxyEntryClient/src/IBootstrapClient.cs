@@ -3,7 +3,7 @@ using Brarotec.ProxyEntry.Infrastructure.Contracts;
 namespace Brarotec.ProxyEntry.Client;
 
 /// <summary>
-/// Client for bootstrap endpoint (Sprint P3.7).
+/// Client for bootstrap endpoint.
 /// Calls GET /bootstrap/uplink and retrieves ProxyEntry endpoint + session token.
 /// </summary>
 public interface IBootstrapClient

@@ -9,7 +9,7 @@ namespace Brarotec.TunnelServer.Infrastructure.Contracts.Admin;
 public sealed class SetAliasPrimaryRequest
 {
     /// <summary>
-    /// Concurrency guard against the co-admin TOCTOU (admin-panel-K2.D16).
+    /// Concurrency guard against the co-admin TOCTOU.
     /// The server reads the alias's current parent and compares against
     /// this. If the alias was already promoted under a different license
     /// in a peer-admin race, returns 409 Conflict instead of silently

@@ -1,7 +1,7 @@
 namespace Brarotec.TunnelServer.Infrastructure.Contracts.V2;
 
 /// <summary>
-/// 发现查询错误码（C10 契约冻结）
+/// 发现查询错误码
 /// 对齐 protocol.md Section 8.5.1 的 16 种错误码
 /// </summary>
 public enum DiscoveryErrorCode

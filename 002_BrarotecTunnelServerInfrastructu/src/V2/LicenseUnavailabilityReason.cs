@@ -1,7 +1,7 @@
 namespace Brarotec.TunnelServer.Infrastructure.Contracts.V2;
 
 /// <summary>
-/// 许可证不可用原因（C10 契约冻结）
+/// 许可证不可用原因
 /// </summary>
 public enum LicenseUnavailabilityReason
 {
