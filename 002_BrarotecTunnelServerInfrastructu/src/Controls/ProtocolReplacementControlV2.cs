@@ -31,7 +31,7 @@ public static class ProtocolReplacementControlVocabularyV2
         // deadline must be later and at most 30 s away: issued 10:00:00.000 allows a deadline up
         // to 10:00:30.000. Every field of the other control kinds must be null, so one envelope
         // cannot carry both vocabularies.
-        if (!negotiated || e is null || e.V != 1 || e.IssuedBy != "cabinet" || e.LicenseId == Guid.Empty ||
+        if (!negotiated || e is null || e.V != ControlEnvelope.CurrentVersion || e.IssuedBy != ControlVocabulary.IssuerCabinet || e.LicenseId == Guid.Empty ||
             e.TunnelId == Guid.Empty || e.ExpectedClientInstanceId is null ||
             e.ExpectedClientInstanceId == Guid.Empty ||
             !RemoteConfigurationVocabulary.CommandTimestamp(e.CommandId, out var idTimestamp) ||
@@ -50,13 +50,13 @@ public static class ProtocolReplacementControlVocabularyV2
         // Op must match the carrier it names; any other pairing falls through to false.
         var valid = e.Op switch
         {
-            OpRead when e.ProtocolReplacementReadV2 is { V: 2, OriginalCommandId: { } queryId,
+            OpRead when e.ProtocolReplacementReadV2 is { V: ProtocolReplacementVocabularyV2.Version, OriginalCommandId: { } queryId,
                 OriginalIssuedAtUtc: { } queryIssued, OriginalDeadlineUtc: { } queryDeadline } read =>
                 queryId != e.CommandId && RemoteConfigurationVocabulary.CommandTimestamp(queryId, out var queryTimestamp) &&
                     queryIssued.ToUnixTimeMilliseconds() == queryTimestamp && queryDeadline > queryIssued &&
                     queryDeadline - queryIssued <= TimeSpan.FromSeconds(30) && e.IssuedAtUtc >= queryIssued &&
                     e.DeadlineUtc <= queryDeadline,
-            OpReadReport when e.ProtocolReplacementReadResultV2 is { V: 2, OriginalCommandId: { } resultId } report =>
+            OpReadReport when e.ProtocolReplacementReadResultV2 is { V: ProtocolReplacementVocabularyV2.Version, OriginalCommandId: { } resultId } report =>
                 resultId != e.CommandId &&
                     RemoteConfigurationVocabulary.CommandTimestamp(resultId, out _) &&
                 ((report.Availability == "available" &&
@@ -95,7 +95,7 @@ public static class ProtocolReplacementControlVocabularyV2
         {
             Op = OpCommand, CommandId = scope.CommandId!.Value, LicenseId = scope.LicenseId!.Value,
             TunnelId = scope.OldTunnelId!.Value, ExpectedClientInstanceId = scope.ClientInstanceId,
-            IssuedBy = "cabinet", IssuedAtUtc = scope.IssuedAtUtc!.Value, DeadlineUtc = scope.DeadlineUtc!.Value,
+            IssuedBy = ControlVocabulary.IssuerCabinet, IssuedAtUtc = scope.IssuedAtUtc!.Value, DeadlineUtc = scope.DeadlineUtc!.Value,
             ProtocolReplacementCommandV2 = command
         };
     }
@@ -114,11 +114,11 @@ public static class ProtocolReplacementControlVocabularyV2
         return new ControlEnvelope
         {
             Op = OpReadReport, CommandId = query.CommandId, LicenseId = query.LicenseId, TunnelId = query.TunnelId,
-            ExpectedClientInstanceId = query.ExpectedClientInstanceId, IssuedBy = "cabinet",
+            ExpectedClientInstanceId = query.ExpectedClientInstanceId, IssuedBy = ControlVocabulary.IssuerCabinet,
             IssuedAtUtc = query.IssuedAtUtc, DeadlineUtc = query.DeadlineUtc,
             ProtocolReplacementReadResultV2 = new()
             {
-                V = 2, OriginalCommandId = query.ProtocolReplacementReadV2!.OriginalCommandId,
+                V = ProtocolReplacementVocabularyV2.Version, OriginalCommandId = query.ProtocolReplacementReadV2!.OriginalCommandId,
                 Availability = projection is null ? "unavailable" : "available", Projection = projection
             }
         };
@@ -136,7 +136,7 @@ public static class ProtocolReplacementControlVocabularyV2
         {
             Op = OpStored, CommandId = scope.CommandId!.Value, LicenseId = scope.LicenseId!.Value,
             TunnelId = scope.OldTunnelId!.Value, ExpectedClientInstanceId = scope.ClientInstanceId,
-            IssuedBy = "cabinet", IssuedAtUtc = scope.IssuedAtUtc!.Value, DeadlineUtc = scope.DeadlineUtc!.Value,
+            IssuedBy = ControlVocabulary.IssuerCabinet, IssuedAtUtc = scope.IssuedAtUtc!.Value, DeadlineUtc = scope.DeadlineUtc!.Value,
             ProtocolReplacementStoredV2 = stored
         };
     }
@@ -147,10 +147,10 @@ public static class ProtocolReplacementControlVocabularyV2
         digest = "";
         if (!ProtocolReplacementVocabularyV2.IsValidProjection(p)) return false;
         // Positional array, so element order is part of the digest: reordering, inserting or
-        // dropping an entry changes every hash. The leading 2 tags the layout, and Protocol is
+        // dropping an entry changes every hash. The leading Version tags the layout, and Protocol is
         // hashed as its numeric value whatever the enum's JSON form is.
         byte[] bytes = JsonSerializer.SerializeToUtf8Bytes(new object?[] {
-            2, p.HostInstanceId, p.RunId, p.Revision, (int)p.Protocol!.Value, p.BackendRedacted, p.Backend,
+            ProtocolReplacementVocabularyV2.Version, p.HostInstanceId, p.RunId, p.Revision, (int)p.Protocol!.Value, p.BackendRedacted, p.Backend,
             p.MaxConcurrentTcpConnections! });
         // Convert.ToHexString gives uppercase hex, so a digest for the same projection is 64
         // uppercase characters; compare with that casing in mind.

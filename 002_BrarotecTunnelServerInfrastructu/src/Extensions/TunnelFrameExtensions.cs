@@ -41,7 +41,7 @@ public static class TunnelFrameExtensions
         byte version = header[0];
         var type = (TunnelFrameType)header[1];
         var sessionId = new Guid(header[SessionIdOffset..StreamIdOffset]);
-        var streamId = new Guid(header[StreamIdOffset..(StreamIdOffset + 16)]);
+        var streamId = new Guid(header[StreamIdOffset..PayloadLengthOffset]);
         // BitConverter uses machine byte order, so both peers must share endianness; the writer
         // uses the same call.
         int length = BitConverter.ToInt32(header, PayloadLengthOffset);

@@ -26,7 +26,7 @@ public static class TunnelFrameFactory
 
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.ErrorStream,
             SessionId = sessionId,
             StreamId = streamId,
@@ -45,7 +45,7 @@ public static class TunnelFrameFactory
 
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.CancelStream,
             SessionId = sessionId,
             StreamId = streamId,
@@ -61,7 +61,7 @@ public static class TunnelFrameFactory
 
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.WindowUpdate,
             SessionId = sessionId,
             StreamId = streamId,
@@ -77,7 +77,7 @@ public static class TunnelFrameFactory
         // Connection-level frames use Guid.Empty as the stream id.
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.Settings,
             SessionId = sessionId,
             StreamId = Guid.Empty,
@@ -100,7 +100,7 @@ public static class TunnelFrameFactory
 
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.GoAway,
             SessionId = sessionId,
             StreamId = Guid.Empty,
@@ -113,7 +113,7 @@ public static class TunnelFrameFactory
     {
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.Heartbeat,
             SessionId = sessionId,
             StreamId = Guid.Empty,
@@ -132,7 +132,7 @@ public static class TunnelFrameFactory
         byte[] payloadBytes = JsonSerializer.SerializeToUtf8Bytes(new { Reason = reason }, JsonOptions.Default);
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.ReconnectRequest,
             SessionId = sessionId,
             StreamId = Guid.Empty,
@@ -151,7 +151,7 @@ public static class TunnelFrameFactory
         byte[] payloadBytes = JsonSerializer.SerializeToUtf8Bytes(envelope, JsonOptions.Default);
         return new TunnelFrame
         {
-            ProtocolVersion = 2,
+            ProtocolVersion = TunnelFrame.CurrentProtocolVersion,
             Type = TunnelFrameType.TunnelControl,
             SessionId = sessionId,
             StreamId = Guid.Empty,
