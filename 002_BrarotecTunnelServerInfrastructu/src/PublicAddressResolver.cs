@@ -380,9 +380,9 @@ public static partial class PublicAddressResolver
                 return string.IsNullOrWhiteSpace(alias.Value) ? null : "https://" + alias.Value;
             case TunnelAliasType.UuidSubdomain:
             case TunnelAliasType.HumanSubdomain:
-                string valueS = StripProxyEntrySuffix(alias.Value);
-                if (string.IsNullOrEmpty(valueS)) return null;
-                return $"{scheme}://{valueS}.{baseDomain}{portSuffix}";
+                string value = StripProxyEntrySuffix(alias.Value);
+                if (string.IsNullOrEmpty(value)) return null;
+                return $"{scheme}://{value}.{baseDomain}{portSuffix}";
             default:
                 return null;
         }

@@ -49,7 +49,7 @@ public sealed class ProxyEntryPayloadReader
             // The raw payload is decoded as UTF-8 and copied in full into both the log and the
             // exception message, with no length limit; invalid bytes become replacement characters
             // instead of throwing.
-            var payloadText = System.Text.Encoding.UTF8.GetString(payload);
+            var payloadText = Encoding.UTF8.GetString(payload);
             _logger?.LogError(ex, "Failed to deserialize TunnelStreamMetadataDto. Payload: {Payload}", payloadText);
             throw new InvalidOperationException(
                 $"Failed to deserialize TunnelStreamMetadataDto. Payload: {payloadText}", ex);

@@ -224,7 +224,7 @@ public sealed class PortQuarantineDto
     /// The default lifetime comes from QuarantineDurations.GetDuration. For example, a
     /// MalwareConfirmed row created at T expires at T + 365 days.
     /// </summary>
-    public required Brarotec.TunnelServer.Infrastructure.Contracts.AntiAbuse.QuarantineReason Reason { get; init; }
+    public required QuarantineReason                    Reason                            { get; init; }
     public required DateTimeOffset                      CreatedAt                         { get; init; }
     /// <summary>
     /// Null only for PermanentRetire, the one reason for which GetDuration returns no duration.
@@ -294,7 +294,7 @@ public sealed class CreatePortQuarantineRequest
     /// None, LicenseExpired and LicenseDeleted are reserved for system rows. None could not get a
     /// lifetime anyway, since GetDuration throws for it.
     /// </summary>
-    public required Brarotec.TunnelServer.Infrastructure.Contracts.AntiAbuse.QuarantineReason Reason { get; init; }
+    public required QuarantineReason                    Reason                   { get; init; }
     /// <summary>
     /// Supplying this together with OriginalHardwareThumbprint is rejected with 400.
     /// </summary>

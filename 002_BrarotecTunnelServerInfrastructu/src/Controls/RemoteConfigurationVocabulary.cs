@@ -67,7 +67,7 @@ public static class RemoteConfigurationVocabulary
         // This re-runs full validation, so no digest is produced for an envelope IsValid rejects.
         // The null-forgiving accesses below rely on that.
         if (envelope?.Op != OpConfigure || !IsValid(envelope, true, out _)) return false;
-        var e = envelope.Configuration!;
+        var payload = envelope.Configuration!;
         // The member names and order of this anonymous object define the hashed JSON bytes.
         // Renaming, reordering or adding a member changes every digest. The result is 64 uppercase
         // hex characters.
@@ -77,8 +77,8 @@ public static class RemoteConfigurationVocabulary
             licenseId = envelope.LicenseId, tunnelId = envelope.TunnelId,
             issuedAtUtc = envelope.IssuedAtUtc, deadlineUtc = envelope.DeadlineUtc,
             issuedBy = envelope.IssuedBy,
-            config = new { v = e.V, expectedRevision = e.ExpectedRevision, backend = e.Backend,
-                protocol = e.Protocol, max = e.MaxConcurrentTcpConnections },
+            config = new { v = payload.V, expectedRevision = payload.ExpectedRevision, backend = payload.Backend,
+                protocol = payload.Protocol, max = payload.MaxConcurrentTcpConnections },
         };
         digest = Convert.ToHexString(SHA256.HashData(JsonSerializer.SerializeToUtf8Bytes(canonical)));
         return true;

@@ -41,11 +41,8 @@ namespace Brarotec.TunnelServer.Infrastructure.Contracts.V2
             if (key.Length < TailLength)
                 return key;
 
-            // Take last 6 characters
-            string last6 = key.Substring(key.Length - TailLength);
-            
             // Return masked format: **** followed by the last 6 characters
-            return "****" + last6;
+            return "****" + key.Substring(key.Length - TailLength);
         }
 
         /// <summary>
